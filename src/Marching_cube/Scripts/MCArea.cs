@@ -94,6 +94,7 @@ public class MCArea : MonoBehaviour
         };
         voxelWeight = NoiseGenerator.GenerateCaves3D(voxelSize, converWPos, noiseScale, noiseAmplitude);
 
+        points.Clear();
         for (int i = 0; i < voxelWeight.Length; i++) {
             var pos = Utils.IndexToXYZ(i, voxelSize.x, voxelSize.y);
             points.Add(new Vector3(pos.x, pos.y, pos.z));
