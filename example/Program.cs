@@ -2,7 +2,7 @@
 using System;
 using System.Globalization;
 
-CultureInfo.DefaultThreadCurrentCulture = CultureInfo.InvariantCulture;
+CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
 Scene scene = args.Length == 1 ? Scene.Load(args[0]) : null;
 if (scene == null)
 {

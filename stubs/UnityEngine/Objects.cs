@@ -125,8 +125,6 @@ namespace UnityEngine
         public Quaternion rotation { get; set; }
     }
 
-    public struct Quaternion { }
-
     /// <summary>Not Unity's: the host's part that Unity's player plays, to build a scene and run its frames.</summary>
     public static class Host
     {

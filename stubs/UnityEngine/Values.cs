@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine's (UnityEngine) value types and helpers: Vector2, Vector3, Vector3Int, Mathf, Random, Debug.
+// Stand-in for the Unity engine's (UnityEngine) value types and helpers: Vector2, Vector3, Quaternion, Vector3Int, Mathf, Random, Debug.
 // Only the members that the scripts, the example and the tests call.
 using System;
 
@@ -33,6 +33,8 @@ namespace UnityEngine
             return new Vector3(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t, a.z + (b.z - a.z) * t);
         }
     }
+
+    public struct Quaternion { }
 
     public struct Vector3Int
     {
