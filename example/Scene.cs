@@ -124,7 +124,7 @@ public class Scene
         GameObject target = World ?? Plane;
         MonoBehaviour manager = target?.GetComponent<MonoBehaviour>();
         FieldInfo field = manager?.GetType().GetField(fieldName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-        if (field == null || !(field.IsPublic || field.IsDefined(typeof(SerializeField))))
+        if (field == null || !Host.Serialized(field))
         {
             return false;
         }
@@ -133,7 +133,7 @@ public class Scene
             int[] v = field.FieldType == typeof(int3) ? text.Split(',').Select(int.Parse).ToArray() : null;
             field.SetValue(manager, v != null ? new int3(v[0], v[1], v[2]) : Convert.ChangeType(text, field.FieldType, CultureInfo.InvariantCulture));
         }
-        catch (Exception e) when (e is FormatException || e is IndexOutOfRangeException)
+        catch (Exception e) when (e is FormatException || e is OverflowException || e is InvalidCastException || e is IndexOutOfRangeException)
         {
             return false;
         }

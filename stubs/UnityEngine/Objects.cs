@@ -35,7 +35,7 @@ namespace UnityEngine
                 Component copy = clone.Attach(component.GetType());
                 foreach (FieldInfo field in component.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
                 {
-                    if (field.IsPublic || field.IsDefined(typeof(SerializeField)))
+                    if (Host.Serialized(field))
                     {
                         object value = field.GetValue(component);
                         field.SetValue(copy, value is Array array ? array.Clone() : value);
@@ -173,6 +173,12 @@ namespace UnityEngine
             }
             destroyed.Clear();
             Input.down.Clear();
+        }
+
+        /// <summary>A field that Unity serializes, shows in the inspector and copies on Instantiate: public or [SerializeField].</summary>
+        public static bool Serialized(FieldInfo field)
+        {
+            return field.IsPublic || field.IsDefined(typeof(SerializeField));
         }
 
         internal static void Send(MonoBehaviour behaviour, string message)
