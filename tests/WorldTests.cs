@@ -52,6 +52,12 @@ public class WorldTests
         Assert.Equal(27, Areas().Length);
         Frames(scene, 1);
         AssertAreasAround(1, 0, 1, 16);
+
+        // A player who starts in area (0, 0, 0) gets the areas around it too
+        scene = Scene.Load("world");
+        scene.Frame("player 8 2 8");
+        Frames(scene, 1);
+        AssertAreasAround(0, 0, 0, 16);
     }
 
     // J5

@@ -35,7 +35,8 @@ public class WorldManager : MonoBehaviour
     // Storages
     [SerializeField]
     private List<MCArea> activeAreas = new List<MCArea>();
-    private int3 oldWorldPos;
+    // Outside every area, so the first Update spawns the areas around the player
+    private int3 oldWorldPos = new int3(int.MinValue, int.MinValue, int.MinValue);
 
     // Prevents from updating prematurely
     private bool isStarted;
