@@ -87,12 +87,12 @@ public class MCArea : MonoBehaviour
     }
 
     private void FillChunkData(){
-        int3 converWPos = new int3() { 
+        int3 worldPos = new int3() { 
             x = (int)transform.position.x, 
             y = (int)transform.position.y, 
             z = (int)transform.position.z
         };
-        voxelWeight = NoiseGenerator.GenerateCaves3D(voxelSize, converWPos, noiseScale, noiseAmplitude);
+        voxelWeight = NoiseGenerator.GenerateCaves3D(voxelSize, worldPos, noiseScale, noiseAmplitude);
 
         points.Clear();
         for (int i = 0; i < voxelWeight.Length; i++) {
@@ -177,66 +177,66 @@ public class MCArea : MonoBehaviour
             return Vector3.Lerp(points[p1], points[p2], mu);
         }
 
-        int _xyzPos;
-        float _voxel_wb, _voxel_et;
-        float _voxel_wb_y, _voxel_et_y;
-        float _voxel_wb_z, _voxel_et_z;
+        int gridIndex;
+        float voxelValue0, voxelValue1;
+        float voxelValue2, voxelValue3;
+        float voxelValue4, voxelValue5;
 
-        for (int z_loop = 0; z_loop < voxelSize.z - 1; z_loop++) {
-            for (int y_loop = 0; y_loop < voxelSize.y - 1; y_loop++) {
-                for (int x_loop = 0; x_loop < voxelSize.x - 1; x_loop++) {
-                    _xyzPos = z_loop * areaSizeXY + y_loop * voxelSize.x + x_loop;
+        for (int zAxis = 0; zAxis < voxelSize.z - 1; zAxis++) {
+            for (int yAxis = 0; yAxis < voxelSize.y - 1; yAxis++) {
+                for (int xAxis = 0; xAxis < voxelSize.x - 1; xAxis++) {
+                    gridIndex = zAxis * areaSizeXY + yAxis * voxelSize.x + xAxis;
 
-                    _voxel_wb = voxelWeight[_xyzPos];
-                    _voxel_et = voxelWeight[_xyzPos + 1];
+                    voxelValue0 = voxelWeight[gridIndex];
+                    voxelValue1 = voxelWeight[gridIndex + 1];
 
-                    _voxel_wb_y = voxelWeight[_xyzPos + voxelSize.x];
-                    _voxel_et_y = voxelWeight[_xyzPos + voxelSize.x + 1];
+                    voxelValue3 = voxelWeight[gridIndex + voxelSize.x];
+                    voxelValue2 = voxelWeight[gridIndex + voxelSize.x + 1];
 
-                    _voxel_wb_z = voxelWeight[_xyzPos + areaSizeXY];
-                    _voxel_et_z = voxelWeight[_xyzPos + areaSizeXY + 1];
+                    voxelValue4 = voxelWeight[gridIndex + areaSizeXY];
+                    voxelValue5 = voxelWeight[gridIndex + areaSizeXY + 1];
 
-                    float entryPosV6 = voxelWeight[_xyzPos + areaSizeXY + voxelSize.x + 1];
+                    float voxelValue6 = voxelWeight[gridIndex + areaSizeXY + voxelSize.x + 1];
 
-                    float entryPosV7 = voxelWeight[_xyzPos + areaSizeXY + voxelSize.x];
+                    float voxelValue7 = voxelWeight[gridIndex + areaSizeXY + voxelSize.x];
 
-                    int cubeindex = 0;
+                    int cubeIndex = 0;
 
-                    if (_voxel_wb < isoLevel) cubeindex |= 1;
-                    if (_voxel_et < isoLevel) cubeindex |= 2;
-                    if (_voxel_et_y < isoLevel) cubeindex |= 4;
-                    if (_voxel_wb_y < isoLevel) cubeindex |= 8;
-                    if (_voxel_wb_z < isoLevel) cubeindex |= 16;
-                    if (_voxel_et_z < isoLevel) cubeindex |= 32;
-                    if (entryPosV6 < isoLevel) cubeindex |= 64;
-                    if (entryPosV7 < isoLevel) cubeindex |= 128;
+                    if (voxelValue0 < isoLevel) cubeIndex |= 1;
+                    if (voxelValue1 < isoLevel) cubeIndex |= 2;
+                    if (voxelValue2 < isoLevel) cubeIndex |= 4;
+                    if (voxelValue3 < isoLevel) cubeIndex |= 8;
+                    if (voxelValue4 < isoLevel) cubeIndex |= 16;
+                    if (voxelValue5 < isoLevel) cubeIndex |= 32;
+                    if (voxelValue6 < isoLevel) cubeIndex |= 64;
+                    if (voxelValue7 < isoLevel) cubeIndex |= 128;
 
-                    if (x_loop == 0) {
+                    if (xAxis == 0) {
                         lastXCache = new VertexCache(-1);
-                        if (y_loop == 0 && _xyzPos != 0) {
+                        if (yAxis == 0 && gridIndex != 0) {
                             yCache.Clear();
                         }
                     }
 
                     // Find the edge where the crossover occurred
-                    int edgeNum = MCLookupTables.EdgeTable[cubeindex];
+                    int edgeCode = MCLookupTables.EdgeTable[cubeIndex];
 
-                    if (edgeNum == 0) {
-                        if (yCache.Count > 0 && _xyzPos == yCache[0].index + voxelSize.x) {
+                    if (edgeCode == 0) {
+                        if (yCache.Count > 0 && gridIndex == yCache[0].index + voxelSize.x) {
                             yCache.RemoveAt(0);
                         }
-                        if (zCache.Count > 0 && _xyzPos == zCache[0].index + areaSizeXY) {
+                        if (zCache.Count > 0 && gridIndex == zCache[0].index + areaSizeXY) {
                             zCache.RemoveAt(0);
                         }
                         continue;
                     }
 
-                    VertexCache selfCache = new VertexCache(_xyzPos);
-                    VertexCache yUpCache = new VertexCache(_xyzPos);
-                    VertexCache zUpCahce = new VertexCache(_xyzPos);
+                    VertexCache selfCache = new VertexCache(gridIndex);
+                    VertexCache yUpCache = new VertexCache(gridIndex);
+                    VertexCache zUpCache = new VertexCache(gridIndex);
 
                     VertexCache useYCache;
-                    if (yCache.Count > 0 && _xyzPos == voxelSize.x + yCache[0].index) {
+                    if (yCache.Count > 0 && gridIndex == voxelSize.x + yCache[0].index) {
                         useYCache = yCache[0];
                         yCache.RemoveAt(0);
                     }
@@ -245,7 +245,7 @@ public class MCArea : MonoBehaviour
                     }
 
                     VertexCache useZCache;
-                    if (zCache.Count > 0 && _xyzPos == areaSizeXY + zCache[0].index) {
+                    if (zCache.Count > 0 && gridIndex == areaSizeXY + zCache[0].index) {
                         useZCache = zCache[0];
                         zCache.RemoveAt(0);
                     }
@@ -254,8 +254,8 @@ public class MCArea : MonoBehaviour
                     }
 
                     #region Calculate vertex coordinates and UV
-                    if ((edgeNum & 1) != 0) {
-                        Vector3 _v1;
+                    if ((edgeCode & 1) != 0) {
+                        Vector3 vertex0;
 
                         if (useYCache.A != -1) {
                             vlist[0] = useYCache.A;
@@ -264,39 +264,39 @@ public class MCArea : MonoBehaviour
                             vlist[0] = useZCache.A;
                         }
                         else {
-                            _v1 = interpolateVerts(_xyzPos, _xyzPos + 1, _voxel_wb, _voxel_et);
-                            vertices.Add(_v1);
-                            uvs.Add(new Vector2(_v1.x, _v1.z));
+                            vertex0 = interpolateVerts(gridIndex, gridIndex + 1, voxelValue0, voxelValue1);
+                            vertices.Add(vertex0);
+                            uvs.Add(new Vector2(vertex0.x, vertex0.z));
                             vlist[0] = vertices.Count - 1;
                         }
                     }
-                    if ((edgeNum & 0b000000010) != 0) {
+                    if ((edgeCode & 0b000000010) != 0) {
                         if (useZCache.B != -1) {
                             vlist[1] = useZCache.B;
                         }
                         else {
-                            Vector3 _v2 = interpolateVerts(_xyzPos + 1, _xyzPos + voxelSize.x + 1,
-                                _voxel_et, _voxel_et_y);
-                            vertices.Add(_v2);
-                            uvs.Add(new Vector2(_v2.x, _v2.z));
+                            Vector3 vertex1 = interpolateVerts(gridIndex + 1, gridIndex + voxelSize.x + 1,
+                                voxelValue1, voxelValue2);
+                            vertices.Add(vertex1);
+                            uvs.Add(new Vector2(vertex1.x, vertex1.z));
                             vlist[1] = vertices.Count - 1;
                         }
                         selfCache.A = vlist[1];
                     }
-                    if ((edgeNum & 0b000000100) != 0) {
+                    if ((edgeCode & 0b000000100) != 0) {
                         if (useZCache.C != -1) {
                             vlist[2] = useZCache.C;
                         }
                         else {
-                            Vector3 _v3 = interpolateVerts(_xyzPos + voxelSize.x, _xyzPos + voxelSize.x + 1,
-                                _voxel_wb_y, _voxel_et_y);
-                            vertices.Add(_v3);
-                            uvs.Add(new Vector2(_v3.x, _v3.z));
+                            Vector3 vertex2 = interpolateVerts(gridIndex + voxelSize.x, gridIndex + voxelSize.x + 1,
+                                voxelValue3, voxelValue2);
+                            vertices.Add(vertex2);
+                            uvs.Add(new Vector2(vertex2.x, vertex2.z));
                             vlist[2] = vertices.Count - 1;
                         }
                         yUpCache.A = vlist[2];
                     }
-                    if ((edgeNum & 0b000001000) != 0) {
+                    if ((edgeCode & 0b000001000) != 0) {
                         if (lastXCache.A != -1) {
                             vlist[3] = lastXCache.A;
                         }
@@ -304,58 +304,58 @@ public class MCArea : MonoBehaviour
                             vlist[3] = useZCache.D;
                         }
                         else {
-                            Vector3 _v4 = interpolateVerts(_xyzPos, _xyzPos + voxelSize.x,
-                                _voxel_wb, _voxel_wb_y);
-                            vertices.Add(_v4);
-                            uvs.Add(new Vector2(_v4.x, _v4.z));
+                            Vector3 vertex3 = interpolateVerts(gridIndex, gridIndex + voxelSize.x,
+                                voxelValue0, voxelValue3);
+                            vertices.Add(vertex3);
+                            uvs.Add(new Vector2(vertex3.x, vertex3.z));
                             vlist[3] = vertices.Count - 1;
                         }
                     }
-                    if ((edgeNum & 0b000010000) != 0) {
+                    if ((edgeCode & 0b000010000) != 0) {
                         if (useYCache.B != -1) {
                             vlist[4] = useYCache.B;
                         }
                         else {
-                            Vector3 _v5 = interpolateVerts(_xyzPos + areaSizeXY, _xyzPos + areaSizeXY + 1,
-                                _voxel_wb_z, _voxel_et_z);
-                            vertices.Add(_v5);
-                            uvs.Add(new Vector2(_v5.x, _v5.z));
+                            Vector3 vertex4 = interpolateVerts(gridIndex + areaSizeXY, gridIndex + areaSizeXY + 1,
+                                voxelValue4, voxelValue5);
+                            vertices.Add(vertex4);
+                            uvs.Add(new Vector2(vertex4.x, vertex4.z));
                             vlist[4] = vertices.Count - 1;
                         }
-                        zUpCahce.A = vlist[4];
+                        zUpCache.A = vlist[4];
                     }
-                    if ((edgeNum & 0b000100000) != 0) {
-                        Vector3 _v6 = interpolateVerts(_xyzPos + areaSizeXY + 1, _xyzPos + areaSizeXY + voxelSize.x + 1,
-                                _voxel_et_z, entryPosV6);
-                        vertices.Add(_v6);
-                        uvs.Add(new Vector2(_v6.x, _v6.z));
+                    if ((edgeCode & 0b000100000) != 0) {
+                        Vector3 vertex5 = interpolateVerts(gridIndex + areaSizeXY + 1, gridIndex + areaSizeXY + voxelSize.x + 1,
+                                voxelValue5, voxelValue6);
+                        vertices.Add(vertex5);
+                        uvs.Add(new Vector2(vertex5.x, vertex5.z));
                         vlist[5] = vertices.Count - 1;
                         selfCache.B = vlist[5];
-                        zUpCahce.B = vlist[5];
+                        zUpCache.B = vlist[5];
                     }
-                    if ((edgeNum & 0b001000000) != 0) {
-                        Vector3 _v7 = interpolateVerts(_xyzPos + areaSizeXY + voxelSize.x, _xyzPos + areaSizeXY + voxelSize.x + 1,
-                                entryPosV7, entryPosV6);
-                        vertices.Add(_v7);
-                        uvs.Add(new Vector2(_v7.x, _v7.z));
+                    if ((edgeCode & 0b001000000) != 0) {
+                        Vector3 vertex6 = interpolateVerts(gridIndex + areaSizeXY + voxelSize.x, gridIndex + areaSizeXY + voxelSize.x + 1,
+                                voxelValue7, voxelValue6);
+                        vertices.Add(vertex6);
+                        uvs.Add(new Vector2(vertex6.x, vertex6.z));
                         vlist[6] = vertices.Count - 1;
                         yUpCache.B = vlist[6];
-                        zUpCahce.C = vlist[6];
+                        zUpCache.C = vlist[6];
                     }
-                    if ((edgeNum & 0b010000000) != 0) {
+                    if ((edgeCode & 0b010000000) != 0) {
                         if (lastXCache.B != -1) {
                             vlist[7] = lastXCache.B;
                         }
                         else {
-                            Vector3 _v8 = interpolateVerts(_xyzPos + areaSizeXY, _xyzPos + areaSizeXY + voxelSize.x,
-                                _voxel_wb_z, entryPosV7);
-                            vertices.Add(_v8);
-                            uvs.Add(new Vector2(_v8.x, _v8.z));
+                            Vector3 vertex7 = interpolateVerts(gridIndex + areaSizeXY, gridIndex + areaSizeXY + voxelSize.x,
+                                voxelValue4, voxelValue7);
+                            vertices.Add(vertex7);
+                            uvs.Add(new Vector2(vertex7.x, vertex7.z));
                             vlist[7] = vertices.Count - 1;
                         }
-                        zUpCahce.D = vlist[7];
+                        zUpCache.D = vlist[7];
                     }
-                    if ((edgeNum & 0b100000000) != 0) {
+                    if ((edgeCode & 0b100000000) != 0) {
                         if (lastXCache.C != -1) {
                             vlist[8] = lastXCache.C;
                         }
@@ -363,44 +363,44 @@ public class MCArea : MonoBehaviour
                             vlist[8] = useYCache.D;
                         }
                         else {
-                            Vector3 _v9 = interpolateVerts(_xyzPos, _xyzPos + areaSizeXY,
-                                _voxel_wb, _voxel_wb_z);
-                            vertices.Add(_v9);
-                            uvs.Add(new Vector2(_v9.x, _v9.z));
+                            Vector3 vertex8 = interpolateVerts(gridIndex, gridIndex + areaSizeXY,
+                                voxelValue0, voxelValue4);
+                            vertices.Add(vertex8);
+                            uvs.Add(new Vector2(vertex8.x, vertex8.z));
                             vlist[8] = vertices.Count - 1;
                         }
                     }
-                    if ((edgeNum & 0b1000000000) != 0) {
+                    if ((edgeCode & 0b1000000000) != 0) {
                         if (useYCache.C != -1) {
                             vlist[9] = useYCache.C;
                         }
                         else {
-                            Vector3 _v10 = interpolateVerts(_xyzPos + 1, _xyzPos + areaSizeXY + 1,
-                                _voxel_et, _voxel_et_z);
-                            vertices.Add(_v10);
-                            uvs.Add(new Vector2(_v10.x, _v10.z));
+                            Vector3 vertex9 = interpolateVerts(gridIndex + 1, gridIndex + areaSizeXY + 1,
+                                voxelValue1, voxelValue5);
+                            vertices.Add(vertex9);
+                            uvs.Add(new Vector2(vertex9.x, vertex9.z));
                             vlist[9] = vertices.Count - 1;
                         }
                         selfCache.C = vlist[9];
                     }
-                    if ((edgeNum & 0b10000000000) != 0) {
-                        Vector3 _v11 = interpolateVerts(_xyzPos + voxelSize.x + 1, _xyzPos + areaSizeXY + voxelSize.x + 1,
-                                _voxel_et_y, entryPosV6);
-                        vertices.Add(_v11);
-                        uvs.Add(new Vector2(_v11.x, _v11.z));
+                    if ((edgeCode & 0b10000000000) != 0) {
+                        Vector3 vertex10 = interpolateVerts(gridIndex + voxelSize.x + 1, gridIndex + areaSizeXY + voxelSize.x + 1,
+                                voxelValue2, voxelValue6);
+                        vertices.Add(vertex10);
+                        uvs.Add(new Vector2(vertex10.x, vertex10.z));
                         vlist[10] = vertices.Count - 1;
                         selfCache.D = vlist[10];
                         yUpCache.C = vlist[10];
                     }
-                    if ((edgeNum & 0b100000000000) != 0) {
+                    if ((edgeCode & 0b100000000000) != 0) {
                         if (lastXCache.D != -1) {
                             vlist[11] = lastXCache.D;
                         }
                         else {
-                            Vector3 _v12 = interpolateVerts(_xyzPos + voxelSize.x, _xyzPos + areaSizeXY + voxelSize.x,
-                                _voxel_wb_y, entryPosV7);
-                            vertices.Add(_v12);
-                            uvs.Add(new Vector2(_v12.x, _v12.z));
+                            Vector3 vertex11 = interpolateVerts(gridIndex + voxelSize.x, gridIndex + areaSizeXY + voxelSize.x,
+                                voxelValue3, voxelValue7);
+                            vertices.Add(vertex11);
+                            uvs.Add(new Vector2(vertex11.x, vertex11.z));
                             vlist[11] = vertices.Count - 1;
                         }
                         yUpCache.D = vlist[11];
@@ -409,19 +409,19 @@ public class MCArea : MonoBehaviour
 
                     lastXCache = selfCache;
                     yCache.Add(yUpCache);
-                    zCache.Add(zUpCahce);
+                    zCache.Add(zUpCache);
 
-                    int _cubePos = cubeindex * 15;
-                    int _loop = 0;
-                    while (MCLookupTables.TriangleTable[_cubePos + _loop] != -1 && _loop < 15) {
-                        int _v1 = MCLookupTables.TriangleTable[_cubePos + _loop];
-                        int _v2 = MCLookupTables.TriangleTable[_cubePos + _loop + 1];
-                        int _v3 = MCLookupTables.TriangleTable[_cubePos + _loop + 2];
+                    int triIndex = cubeIndex * 15;
+                    int iter = 0;
+                    while (MCLookupTables.TriangleTable[triIndex + iter] != -1 && iter < 15) {
+                        int t0 = MCLookupTables.TriangleTable[triIndex + iter];
+                        int t1 = MCLookupTables.TriangleTable[triIndex + iter + 1];
+                        int t2 = MCLookupTables.TriangleTable[triIndex + iter + 2];
 
-                        triangles.Add(vlist[_v1]);
-                        triangles.Add(vlist[_v2]);
-                        triangles.Add(vlist[_v3]);
-                        _loop += 3;
+                        triangles.Add(vlist[t0]);
+                        triangles.Add(vlist[t1]);
+                        triangles.Add(vlist[t2]);
+                        iter += 3;
                     }
                 }
             }
