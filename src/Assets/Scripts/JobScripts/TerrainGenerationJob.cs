@@ -20,8 +20,7 @@ public struct TerrainGenerationJob : IJob
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
     public UnityEngine.Vector3 interpolateVerts(int p1, int p2, float value0, float value1)
     {
-        float interp = 0.5f;
-        interp = (isoLevel - value0) / (value1 - value0);
+        float interp = (isoLevel - value0) / (value1 - value0);
         return UnityEngine.Vector3.Lerp(points[p1], points[p2], interp);
     }
 

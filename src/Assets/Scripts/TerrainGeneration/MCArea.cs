@@ -172,8 +172,7 @@ public class MCArea : MonoBehaviour
 
         // calculate intersection position
         Vector3 interpolateVerts(int p1, int p2, float value0, float value1) {
-            float mu = 0.5f;
-            mu = (isoLevel - value0) / (value1 - value0);
+            float mu = (isoLevel - value0) / (value1 - value0);
             return Vector3.Lerp(points[p1], points[p2], mu);
         }
 
