@@ -14,8 +14,8 @@ public class PlaneManager : MonoBehaviour
     private NativeArray<Vector3> planeVertices;
     private Mesh planeMesh;
 
-    private GenerateNoise2DJob testJob;
-    private JobHandle testJobHandle;
+    private GenerateNoise2DJob noiseJob;
+    private JobHandle noiseJobHandle;
 
     private float oldHeight;
     private float oldScale;
@@ -41,14 +41,14 @@ public class PlaneManager : MonoBehaviour
     /// </summary>
     void StartUpdateMesh()
     {
-        testJob = new GenerateNoise2DJob()
+        noiseJob = new GenerateNoise2DJob()
         {
             vertices = planeVertices,
             scale = scale,
             height = height
         };
 
-        testJobHandle = testJob.Schedule(planeVertices.Length, 1);
+        noiseJobHandle = noiseJob.Schedule(planeVertices.Length, 1);
     }
 
     /// <summary>
@@ -56,10 +56,10 @@ public class PlaneManager : MonoBehaviour
     /// </summary>
     void FinishUpdateMesh()
     {
-        testJobHandle.Complete();
+        noiseJobHandle.Complete();
 
         // Update mesh in one go
-        planeMesh.SetVertices(testJob.vertices);
+        planeMesh.SetVertices(noiseJob.vertices);
         planeMesh.RecalculateNormals();
         GetComponent<MeshCollider>().sharedMesh = planeMesh;
     }
