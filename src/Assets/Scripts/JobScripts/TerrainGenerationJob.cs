@@ -118,9 +118,9 @@ public struct TerrainGenerationJob : IJob
                     }
                     else // Start building vertices
                     {
-                        VertexCache newCachedVerts = new VertexCache(i0);
-                        VertexCache newCachedVerts2 = new VertexCache(i0);
-                        VertexCache newCachedVerts3 = new VertexCache(i0);
+                        VertexCache newCachedVertsX = new VertexCache(i0);
+                        VertexCache newCachedVertsY = new VertexCache(i0);
+                        VertexCache newCachedVertsZ = new VertexCache(i0);
 
                         // Caches for previous cube/s depening on face we need
                         VertexCache firstEdgeCache;
@@ -182,7 +182,7 @@ public struct TerrainGenerationJob : IJob
                             }
 
                             // Cache
-                            newCachedVerts.A = newPoints[1];
+                            newCachedVertsX.A = newPoints[1];
                         }
                         // 2
                         if ((edgeCode & 4) != 0)
@@ -200,7 +200,7 @@ public struct TerrainGenerationJob : IJob
                             }
 
                             // Cache
-                            newCachedVerts2.A = newPoints[2];
+                            newCachedVertsY.A = newPoints[2];
                         }
                         // 3
                         if ((edgeCode & 8) != 0)
@@ -239,7 +239,7 @@ public struct TerrainGenerationJob : IJob
                             }
 
                             // Cache
-                            newCachedVerts3.A = newPoints[4];
+                            newCachedVertsZ.A = newPoints[4];
                         }
                         // 5
                         if ((edgeCode & 32) != 0)
@@ -250,8 +250,8 @@ public struct TerrainGenerationJob : IJob
                             newPoints[5] = vertices.Length - 1;
 
                             // Cache
-                            newCachedVerts.B = newPoints[5];
-                            newCachedVerts3.B = newPoints[5];
+                            newCachedVertsX.B = newPoints[5];
+                            newCachedVertsZ.B = newPoints[5];
                         }
                         // 6
                         if ((edgeCode & 64) != 0)
@@ -262,8 +262,8 @@ public struct TerrainGenerationJob : IJob
                             newPoints[6] = vertices.Length - 1;
 
                             // Cache
-                            newCachedVerts2.B = newPoints[6];
-                            newCachedVerts3.C = newPoints[6];
+                            newCachedVertsY.B = newPoints[6];
+                            newCachedVertsZ.C = newPoints[6];
                         }
                         // 7
                         if ((edgeCode & 128) != 0)
@@ -281,7 +281,7 @@ public struct TerrainGenerationJob : IJob
                             }
 
                             // Cache
-                            newCachedVerts3.D = newPoints[7];
+                            newCachedVertsZ.D = newPoints[7];
                         }
 
                         // Mid face
@@ -320,7 +320,7 @@ public struct TerrainGenerationJob : IJob
                             }
 
                             // Cache
-                            newCachedVerts.C = newPoints[9];
+                            newCachedVertsX.C = newPoints[9];
                         }
                         // 10
                         if ((edgeCode & 1024) != 0)
@@ -331,8 +331,8 @@ public struct TerrainGenerationJob : IJob
                             newPoints[10] = vertices.Length - 1;
 
                             // Cache
-                            newCachedVerts.D = newPoints[10];
-                            newCachedVerts2.C = newPoints[10];
+                            newCachedVertsX.D = newPoints[10];
+                            newCachedVertsY.C = newPoints[10];
                         }
                         // 11
                         if ((edgeCode & 2048) != 0)
@@ -350,14 +350,14 @@ public struct TerrainGenerationJob : IJob
                             }
 
                             // Cache
-                            newCachedVerts2.D = newPoints[11];
+                            newCachedVertsY.D = newPoints[11];
                         }
                         #endregion
 
                         #region Caching
-                        prevGridCache = newCachedVerts;
-                        vertCacheInput.Add(newCachedVerts2);
-                        vertCacheNew.Add(newCachedVerts3);
+                        prevGridCache = newCachedVertsX;
+                        vertCacheInput.Add(newCachedVertsY);
+                        vertCacheNew.Add(newCachedVertsZ);
 
                         // Memory helpers
                         int triIndex = cubeIndex * 15;
